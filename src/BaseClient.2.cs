@@ -66,6 +66,12 @@ public abstract class BaseClient : IDisposable
         cancellationTs.CancelAfter(timeout);
         var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationTs.Token, cancellationToken);
         var options = new CallOptions(metadata, cancellationToken: cancellationTokenSource.Token);
+        // Both sources are released once the timeout or the caller's token fires.
+        cancellationTokenSource.Token.Register(() =>
+        {
+            cancellationTokenSource.Dispose();
+            cancellationTs.Dispose();
+        });
         return new CallContext(options);
     }
 

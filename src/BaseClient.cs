@@ -73,6 +73,14 @@ public abstract class BaseClient : IDisposable
 
         var callOptions = new CallOptions(metadata, cancellationToken: composedCancellationToken.Token);
 
+        // The timeout makes sure the composed token fires; both sources are released then, so the
+        // caller's token keeps no registration for this call.
+        composedCancellationToken.Token.Register(() =>
+        {
+            composedCancellationToken.Dispose();
+            timeoutTokenSource.Dispose();
+        });
+
         return new CallContext(callOptions);
     }
     
