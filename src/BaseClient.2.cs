@@ -62,15 +62,15 @@ public abstract class BaseClient : IDisposable
         }
 
         // The call is cancelled by whichever fires first, the timeout or the caller's token.
-        var cancellationTs = new CancellationTokenSource();
-        cancellationTs.CancelAfter(timeout);
-        var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationTs.Token, cancellationToken);
+        var timeoutTokenSource = new CancellationTokenSource();
+        timeoutTokenSource.CancelAfter(timeout);
+        var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(timeoutTokenSource.Token, cancellationToken);
         var options = new CallOptions(metadata, cancellationToken: cancellationTokenSource.Token);
         // Both sources are released once the timeout or the caller's token fires.
         cancellationTokenSource.Token.Register(() =>
         {
             cancellationTokenSource.Dispose();
-            cancellationTs.Dispose();
+            timeoutTokenSource.Dispose();
         });
         return new CallContext(options);
     }

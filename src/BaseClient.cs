@@ -50,10 +50,10 @@ public abstract class BaseClient : IDisposable
     {
         // Basic credentials are "UserName:Password" in ASCII, Base64-encoded; for example "a:b"
         // becomes "YTpi".
-        var sentBytes = Convert.ToBase64String(Encoding.ASCII.GetBytes($"{_options.UserName}:{_options.Password}"));
+        var authorizationValue = Convert.ToBase64String(Encoding.ASCII.GetBytes($"{_options.UserName}:{_options.Password}"));
         var metadata = new Metadata
         {
-            { "Authorization", $"Basic {sentBytes}" }
+            { "Authorization", $"Basic {authorizationValue}" }
         };
 
         // The correlation header is sent only when the provider has an id.
@@ -67,17 +67,17 @@ public abstract class BaseClient : IDisposable
 
         // The call is cancelled when either the timeout elapses or the caller's token fires,
         // whichever comes first.
-        var composedCancellationToken = CancellationTokenSource.CreateLinkedTokenSource(
+        var composedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
             timeoutTokenSource.Token,
             cancellationToken);
 
-        var callOptions = new CallOptions(metadata, cancellationToken: composedCancellationToken.Token);
+        var callOptions = new CallOptions(metadata, cancellationToken: composedCancellationTokenSource.Token);
 
         // The timeout makes sure the composed token fires; both sources are released then, so the
         // caller's token keeps no registration for this call.
-        composedCancellationToken.Token.Register(() =>
+        composedCancellationTokenSource.Token.Register(() =>
         {
-            composedCancellationToken.Dispose();
+            composedCancellationTokenSource.Dispose();
             timeoutTokenSource.Dispose();
         });
 
@@ -144,11 +144,11 @@ public abstract class BaseClient : IDisposable
     /// </summary>
     private void HandleRpcException(RpcException rpcException)
     {
-        var applicationExceptionJson = rpcException.Trailers.FirstOrDefault(m => m.Key == "applicationexception");
+        var applicationExceptionTrailer = rpcException.Trailers.FirstOrDefault(m => m.Key == "applicationexception");
 
-        if (applicationExceptionJson != null)
+        if (applicationExceptionTrailer != null)
         {
-            var applicationException = JsonConvert.DeserializeObject<ExceptionModel>(applicationExceptionJson.Value);
+            var applicationException = JsonConvert.DeserializeObject<ExceptionModel>(applicationExceptionTrailer.Value);
 
             switch (rpcException.StatusCode)
             {
