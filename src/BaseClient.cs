@@ -15,7 +15,6 @@ using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using ProtoBuf.Grpc;
 using ProtoBuf.Grpc.Client;
-using RpcException = Grpc.Core.RpcException;
 
 namespace Weltetor.Wildcat.Notification.Communication.Client;
 
